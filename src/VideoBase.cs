@@ -100,6 +100,50 @@ namespace Video
         }
 
         /// <summary>
+        /// Takes the device's settings, creates its parts from the assemblies and types that they
+        /// name and joins them. Returns true at once if already initialized.
+        /// </summary>
+        public bool Initialize(string areaName, string deviceName)
+        {
+            if (isInitialized)
+                return true;
+
+            this.areaName = areaName;
+            this.deviceName = deviceName;
+            configInfo = FileConfigReader.SingleConfig.GetConfigInfo(areaName, deviceName);
+
+            video = (IVideoSDK)CreatePart("videoassembly", "videotype");
+            player = (IPlayerSDK)CreatePart("playerassembly", "playertype");
+            analyze = (IAnalyze.IAnalyze)CreatePart("analyzeassembly", "analyzetype");
+            analyzeStrategy = (IAnalyzeStrategy)CreatePart("strategyassembly", "strategytype");
+            cruise = (ICruiseAnalyzeScript)CreatePart("scriptassembly", "scripttype");
+            alarmWriter = (IAlarmWriter)CreatePart("alarmassembly", "alarmtype");
+
+            revise = short.Parse(configInfo["revise"]);
+            longitude = uint.Parse(configInfo["longitude"]);
+            latitude = uint.Parse(configInfo["latitude"]);
+            high = uint.Parse(configInfo["high"]);
+
+            player.DecodeCallback = DecodeCall;
+            player.PaintCallback = PaintCall;
+            video.Player = player;
+            analyzeStrategy.Analyze = analyze;
+            analyzeStrategy.AnalyzeBegin += new EventHandler<EventArgsAnalyzeBegin>(analyzeStrategy_AnalyzeBegin);
+            analyzeStrategy.AnalyzeAlarm += new EventHandler<EventArgsAnalyzeAlarm>(analyzeStrategy_AnalyzeAlarm);
+            analyzeStrategy.AnalyzeEnd += new EventHandler<EventArgsAnalyzeEnd>(analyzeStrategy_AnalyzeEnd);
+            cruise.CallFunction = CallFunction;
+            cruise.CallParameter = CallParameter;
+
+            isInitialized = true;
+            return true;
+        }
+
+        private object CreatePart(string assemblyKey, string typeKey)
+        {
+            return CreateType(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configInfo[assemblyKey]), configInfo[typeKey]);
+        }
+
+        /// <summary>
         /// Reassembles 7-byte angle replies from the 485 transfer callback, which can deliver a
         /// reply in pieces; a complete frame starts with 0xff and carries the command in byte 3 and
         /// a big-endian value in bytes 4-5.

@@ -1,0 +1,7 @@
+namespace IAlarm.RegionFunction
+{
+    public enum RegionType
+    {
+        Rectangle
+    }
+}
