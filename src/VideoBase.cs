@@ -145,50 +145,48 @@ namespace Video
 
         /// <summary>
         /// Reassembles 7-byte angle replies from the 485 transfer callback, which can deliver a
-        /// reply in pieces; a complete frame starts with 0xff and carries the command in byte 3 and
-        /// a big-endian value in bytes 4-5.
+        /// reply in pieces or several replies at once; a complete frame starts with 0xff and carries
+        /// the command in byte 3 and a big-endian value in bytes 4-5.
         /// </summary>
         private void GetAngle(byte[] data)
         {
             int len = data.Length;
-            //当消息缓冲区中应有至少一个消息时，为了防止出错，寻找一个标志位置0的字符开始
-            if (messageIndex >= 7 || (messageIndex > 0 && message[0] != 0xff))
-                messageIndex = 0;
-
             //消息读取与存放
             foreach (byte value in data)
             {
-                // A chunk longer than the free space left in the 7-byte buffer throws
-                // IndexOutOfRangeException here, because nothing limits how many bytes are copied.
-                message[messageIndex++] = value;
-            }
+                //当消息缓冲区中应有至少一个消息时，为了防止出错，寻找一个标志位置0的字符开始
+                if (messageIndex >= 7 || (messageIndex > 0 && message[0] != 0xff))
+                    messageIndex = 0;
 
-            //当消息缓冲区中至少应有一个消息是，进行操作
-            if ((messageIndex >= 7) && message[0] == 0xff)
-            {
-                ushort angle;
-                switch (message[3])
+                message[messageIndex++] = value;
+
+                //当消息缓冲区中至少应有一个消息是，进行操作
+                if ((messageIndex >= 7) && message[0] == 0xff)
                 {
-                    case 0x59: //水平角度操作中得到的返回值
-                        // Bytes 4 and 5 are swapped before conversion because the frame is
-                        // big-endian and BitConverter reads little-endian on Windows; the value is
-                        // in hundredths of a degree, so 0x2EE0 (12000) gives 120.
-                        angle = BitConverter.ToUInt16(new byte[] { message[5], message[4] }, 0);
-                        horizon = Convert.ToInt16(angle / 100);
-                        if (receiveHorizon != null)
-                            receiveHorizon(this, new HorizonEventArgs(horizon));
-                        break;
-                    case 0x5b://垂直角度操作中得到的返回值
-                        angle = BitConverter.ToUInt16(new byte[] { message[5], message[4] }, 0);
-                        // Raw values below 18000 count as downward and are negated; values from
-                        // 18000 up wrap from 36000 and count as upward. For example, 1500 gives
-                        // -15 and 34000 gives 20. GoVertical encodes angles the inverse way.
-                        vertical = angle < 18000 ? Convert.ToInt16(-(angle) / 100) : Convert.ToInt16((36000 - angle) / 100);
-                        if (receiveVertical != null)
-                            receiveVertical(this, new VerticalEventArgs(vertical));
-                        break;
-                    default:
-                        break;
+                    ushort angle;
+                    switch (message[3])
+                    {
+                        case 0x59: //水平角度操作中得到的返回值
+                            // Bytes 4 and 5 are swapped before conversion because the frame is
+                            // big-endian and BitConverter reads little-endian on Windows; the value is
+                            // in hundredths of a degree, so 0x2EE0 (12000) gives 120.
+                            angle = BitConverter.ToUInt16(new byte[] { message[5], message[4] }, 0);
+                            horizon = Convert.ToInt16(angle / 100);
+                            if (receiveHorizon != null)
+                                receiveHorizon(this, new HorizonEventArgs(horizon));
+                            break;
+                        case 0x5b://垂直角度操作中得到的返回值
+                            angle = BitConverter.ToUInt16(new byte[] { message[5], message[4] }, 0);
+                            // Raw values below 18000 count as downward and are negated; values from
+                            // 18000 up wrap from 36000 and count as upward. For example, 1500 gives
+                            // -15 and 34000 gives 20. GoVertical encodes angles the inverse way.
+                            vertical = angle < 18000 ? Convert.ToInt16(-(angle) / 100) : Convert.ToInt16((36000 - angle) / 100);
+                            if (receiveVertical != null)
+                                receiveVertical(this, new VerticalEventArgs(vertical));
+                            break;
+                        default:
+                            break;
+                    }
                 }
             }
         }
@@ -327,10 +325,11 @@ namespace Video
             // Alarms that arrive before AnalyzeBegin, or after the group has been written, are
             // neither recorded nor raised. The same group object is raised again after each alarm
             // is added, so subscribers see it grow.
-            if (alarm != null && eventGroupInfo != null)
+            if (eventGroupInfo != null)
             {
                 eventGroupInfo.Add(e.AlarmTime.Ticks, new AlarmInfo(eventGroupInfo.GroupID, e.FrameIndex, e.AlarmFrame, e.AlarmTime, e.AlarmRegion, e.AlarmRegionType));
-                alarm(this, eventGroupInfo);
+                if (alarm != null)
+                    alarm(this, eventGroupInfo);
             }
         }
 
@@ -799,12 +798,11 @@ namespace Video
             if (angle < 0 || angle > 359)
                 throw new ArgumentOutOfRangeException("Angle is out of Range. It must be between 0 and 359.|GoHorizon");
 
-            // The angle in hundredths fits in 16 bits, so arr[1] is the high byte and arr[2] is
-            // zero. The frame therefore sends arr[1] then arr[2], not the low byte; compare
-            // GoVertical, which uses the same layout.
+            // The angle in hundredths fits in 16 bits, so arr[1] is the high byte and arr[0] the
+            // low byte, sent in that order; GoVertical uses the same layout.
             byte[] arr = BitConverter.GetBytes(angle * 100);
             byte address = byte.Parse(configInfo["address"]);
-            byte[] msg = new byte[] { 0xff, address, 0, 0x4b, arr[1], arr[2], 0 };
+            byte[] msg = new byte[] { 0xff, address, 0, 0x4b, arr[1], arr[0], 0 };
             // The checksum in byte 6 is the sum of bytes 1 to 5, truncated to a byte because byte
             // addition wraps. The 0xff sync byte is excluded.
             for (int i = 1; i < 6; ++i)
@@ -825,7 +823,7 @@ namespace Video
             int temp = angle;
 
             if (angle < -75 || angle > 40)
-                throw new ArgumentOutOfRangeException("Angle is out of Range. It must be between -75 and 40.|GoHorizon");
+                throw new ArgumentOutOfRangeException("Angle is out of Range. It must be between -75 and 40.|GoVertical");
 
             // Negates so that down is positive, then maps negative values into the 0-36000 range.
             // For example, 20 becomes -20, which gives 34000, and -30 gives 3000, matching the
@@ -838,7 +836,7 @@ namespace Video
 
             byte[] arr = BitConverter.GetBytes(angle);
             byte address = byte.Parse(configInfo["address"]);
-            byte[] msg = new byte[] { 0xff, address, 0, 0x4d, arr[1], arr[2], 0 };
+            byte[] msg = new byte[] { 0xff, address, 0, 0x4d, arr[1], arr[0], 0 };
             for (int i = 1; i < 6; ++i)
                 msg[6] += msg[i];
             bool ret = video.SendTransfer485(msg);
@@ -918,10 +916,8 @@ namespace Video
             bool state = cruise.IsCruising;
             if (!state)
             {
-                // The operation name is reported as StartAnalyze in exceptions raised from this
-                // method.
-                CheckLogined(true, "StartAnalyze");
-                CheckOpened(true, "StartAnalyze");
+                CheckLogined(true, "StartCruise");
+                CheckOpened(true, "StartCruise");
 
                 cruise.IsCruising = true;
                 if (cruise.Start())
@@ -937,8 +933,8 @@ namespace Video
         {
             if (cruise.IsCruising)
             {
-                CheckLogined(true, "StartAnalyze");
-                CheckOpened(true, "StartAnalyze");
+                CheckLogined(true, "StopCruise");
+                CheckOpened(true, "StopCruise");
 
                 cruise.IsCruising = false;
                 return true;

@@ -183,6 +183,20 @@ namespace Tests
         }
 
         [Fact]
+        public void GoesToAnglesWithRevise()
+        {
+            using (TestVideo video = new TestVideo("Camera2", true))
+            {
+                Assert.True(video.GoHorizon(120));
+                Assert.True(video.GoVertical(20));
+                Assert.True(video.AsyncGetHorizon());
+                Assert.True(video.AsyncGetVertical());
+                Assert.Equal(120, video.Horizon);
+                Assert.Equal(20, video.Vertical);
+            }
+        }
+
+        [Fact]
         public void AnswersAnglesThroughEvents()
         {
             using (TestVideo video = new TestVideo("Camera1", true))
@@ -210,7 +224,7 @@ namespace Tests
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);
                 EventArgsAlarmGroupInfo group = null;
-                video.Alarm += delegate(object sender, EventArgsAlarmGroupInfo e) { group = e; };
+                video.Alarm += delegate(object sender, EventArgsAlarmGroupInfo e) { if (group == null) group = e; };
                 Assert.True(video.StartAnalyze());
                 string[] texts = WaitForFiles(folder, "*.txt");
                 Assert.True(video.StopAnalyze());
@@ -220,7 +234,21 @@ namespace Tests
                 Assert.Equal(5, group.Alarms.Count);
                 Assert.Equal(40, group.Alarms[0].AlarmRegion.Width);
                 Assert.Equal(6, File.ReadAllLines(texts[0]).Length);
-                Assert.Equal(5, Directory.GetFiles(Path.GetDirectoryName(texts[0]), "*.bmp").Length);
+                Assert.Equal(5, Directory.GetFiles(Path.GetDirectoryName(texts[0]), Path.GetFileNameWithoutExtension(texts[0]) + "_*.bmp").Length);
+            }
+        }
+
+        [Fact]
+        public void WritesAlarmsWithNoSubscriber()
+        {
+            using (TestVideo video = new TestVideo("Camera2", true))
+            {
+                string folder = Path.Combine("Alarm", "Gate", "Camera2");
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+                Assert.True(video.StartAnalyze());
+                string[] texts = WaitForFiles(folder, "*.txt");
+                Assert.Equal(6, File.ReadAllLines(texts[0]).Length);
             }
         }
 
@@ -251,7 +279,7 @@ namespace Tests
                 if (Directory.Exists(folder))
                 {
                     string[] files = Directory.GetFiles(folder, pattern, SearchOption.AllDirectories);
-                    if (files.Length > 0)
+                    if (files.Length > 0 && new FileInfo(files[0]).Length > 0)
                         return files;
                 }
                 Thread.Sleep(100);

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using IConfig;
+using IVideo;
 using ImageProcessing;
 using Video;
 using VideoConfig;
@@ -40,8 +43,8 @@ namespace Tests
         {
             using (TestVideo video = new TestVideo("Camera1", true))
             {
-                Assert.Throws<ArgumentOutOfRangeException>(delegate { video.GoHorizon(-400); });
-                Assert.Throws<ArgumentOutOfRangeException>(delegate { video.GoVertical(41); });
+                Assert.EndsWith("|GoHorizon", Assert.Throws<ArgumentOutOfRangeException>(delegate { video.GoHorizon(-400); }).ParamName);
+                Assert.EndsWith("|GoVertical", Assert.Throws<ArgumentOutOfRangeException>(delegate { video.GoVertical(41); }).ParamName);
                 Assert.Throws<ArgumentOutOfRangeException>(delegate { video.GoVertical(-76); });
                 Assert.True(video.GoVertical(-75));
             }
@@ -54,12 +57,34 @@ namespace Tests
             {
                 Assert.Equal("User hasn't logined encoder!|OpenVideo", Assert.Throws<InvalidOperationException>(delegate { video.OpenVideo(); }).Message);
                 Assert.False(video.PanLeft(10));
+                Assert.Equal("User hasn't logined encoder!|StartCruise", Assert.Throws<InvalidOperationException>(delegate { video.StartCruise(); }).Message);
                 video.LoginEncoder();
                 Assert.Equal("Video hasn't been opened!|SnapVideo", Assert.Throws<InvalidOperationException>(delegate { video.SnapVideo(); }).Message);
                 Assert.Equal("Video hasn't been opened!|ZoomTele", Assert.Throws<InvalidOperationException>(delegate { video.ZoomTele(); }).Message);
                 Assert.False(video.PTZStop());
                 video.OpenVideo();
                 Assert.Equal("Video recording hasn't been started!|StopRecord", Assert.Throws<InvalidOperationException>(delegate { video.StopRecord(); }).Message);
+                video.StartCruise();
+                video.CloseVideo();
+                Assert.Equal("Video hasn't been opened!|StopCruise", Assert.Throws<InvalidOperationException>(delegate { video.StopCruise(); }).Message);
+                video.OpenVideo();
+            }
+        }
+
+        [Fact]
+        public void AngleRepliesAreTakenFromAnyChunking()
+        {
+            using (TestVideo video = new TestVideo("Camera1", true))
+            {
+                List<short> angles = new List<short>();
+                video.ReceiveHorizon += delegate(object sender, HorizonEventArgs e) { angles.Add(e.Horizon); };
+                video.ReceiveVertical += delegate(object sender, VerticalEventArgs e) { angles.Add(e.Vertical); };
+                byte[] horizon = { 0xff, 1, 0, 0x59, 0x2e, 0xe0, 0x68 };
+                byte[] vertical = { 0xff, 1, 0, 0x5b, 0x84, 0xd0, 0xb0 };
+                video.Stub.Transfer485Callback(horizon.Concat(vertical).ToArray());
+                video.Stub.Transfer485Callback(horizon.Take(3).ToArray());
+                video.Stub.Transfer485Callback(horizon.Skip(3).Concat(vertical).ToArray());
+                Assert.Equal(new short[] { 120, 20, 120, 20 }, angles);
             }
         }
 
