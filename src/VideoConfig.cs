@@ -51,13 +51,10 @@ namespace VideoConfig
         /// </summary>
         public IConfigInfo GetConfigInfo(string areaName, string deviceName)
         {
-            foreach (XmlElement area in document.DocumentElement.SelectNodes("Area"))
+            foreach (XmlElement device in document.DocumentElement.SelectNodes("Area/Device"))
             {
-                foreach (XmlElement device in area.SelectNodes("Device"))
-                {
-                    if (area.GetAttribute("name") == areaName && device.GetAttribute("name") == deviceName)
-                        return new ConfigInfo(device);
-                }
+                if (((XmlElement)device.ParentNode).GetAttribute("name") == areaName && device.GetAttribute("name") == deviceName)
+                    return new ConfigInfo(device);
             }
             return null;
         }

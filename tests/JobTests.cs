@@ -220,21 +220,17 @@ namespace Tests
         {
             using (TestVideo video = new TestVideo("Camera1", true))
             {
-                string folder = Path.Combine("Alarm", "Gate", "Camera1");
-                if (Directory.Exists(folder))
-                    Directory.Delete(folder, true);
                 EventArgsAlarmGroupInfo group = null;
                 video.Alarm += delegate(object sender, EventArgsAlarmGroupInfo e) { if (group == null) group = e; };
-                Assert.True(video.StartAnalyze());
-                string[] texts = WaitForFiles(folder, "*.txt");
+                string text = AnalyzeUntilWritten(video);
                 Assert.True(video.StopAnalyze());
                 Assert.False(video.IsAnalyzing);
 
                 Assert.Equal("Camera1", group.DeviceName);
                 Assert.Equal(5, group.Alarms.Count);
                 Assert.Equal(40, group.Alarms[0].AlarmRegion.Width);
-                Assert.Equal(6, File.ReadAllLines(texts[0]).Length);
-                Assert.Equal(5, Directory.GetFiles(Path.GetDirectoryName(texts[0]), Path.GetFileNameWithoutExtension(texts[0]) + "_*.bmp").Length);
+                Assert.Equal(6, File.ReadAllLines(text).Length);
+                Assert.Equal(5, Directory.GetFiles(Path.GetDirectoryName(text), Path.GetFileNameWithoutExtension(text) + "_*.bmp").Length);
             }
         }
 
@@ -243,12 +239,8 @@ namespace Tests
         {
             using (TestVideo video = new TestVideo("Camera2", true))
             {
-                string folder = Path.Combine("Alarm", "Gate", "Camera2");
-                if (Directory.Exists(folder))
-                    Directory.Delete(folder, true);
-                Assert.True(video.StartAnalyze());
-                string[] texts = WaitForFiles(folder, "*.txt");
-                Assert.Equal(6, File.ReadAllLines(texts[0]).Length);
+                string text = AnalyzeUntilWritten(video);
+                Assert.Equal(6, File.ReadAllLines(text).Length);
             }
         }
 
@@ -272,19 +264,26 @@ namespace Tests
             }
         }
 
-        internal static string[] WaitForFiles(string folder, string pattern)
+        /// <summary>
+        /// Starts analysis with the device's alarm folder emptied, and gives the first group's text file.
+        /// </summary>
+        private static string AnalyzeUntilWritten(TestVideo video)
         {
+            string folder = Path.Combine("Alarm", "Gate", video.DeviceName);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            Assert.True(video.StartAnalyze());
             for (int i = 0; i < 100; i++)
             {
                 if (Directory.Exists(folder))
                 {
-                    string[] files = Directory.GetFiles(folder, pattern, SearchOption.AllDirectories);
+                    string[] files = Directory.GetFiles(folder, "*.txt", SearchOption.AllDirectories);
                     if (files.Length > 0 && new FileInfo(files[0]).Length > 0)
-                        return files;
+                        return files[0];
                 }
                 Thread.Sleep(100);
             }
-            return new string[0];
+            return null;
         }
     }
 }
