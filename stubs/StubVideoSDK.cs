@@ -32,6 +32,13 @@ namespace VideoStub
         private int panStep;
         private int tiltStep;
 
+        public StubVideoSDK()
+        {
+            // The ground and the square are grey, so both chroma planes stay at 128.
+            for (int i = width * height; i < frame.Length; i++)
+                frame[i] = 128;
+        }
+
         public bool IsLogined { get { return isLogined; } }
         public bool IsOpened { get { return timer != null; } }
         public bool IsRecording { get { return record != null; } }
@@ -134,8 +141,6 @@ namespace VideoStub
                 for (int y = 0; y < height; y++)
                     for (int x = 0; x < width; x++)
                         frame[y * width + x] = (byte)(x >= left && x < left + side && y >= top && y < top + side ? 235 : 16);
-                for (int i = width * height; i < frame.Length; i++)
-                    frame[i] = 128;
 
                 if (record != null)
                     record.Write(frame, 0, frame.Length);
