@@ -237,11 +237,12 @@ namespace Video
 
         /// <summary>
         /// Wraps the device context supplied by the player in a Graphics object for VideoPaint
-        /// subscribers. The Graphics object is not disposed here.
+        /// subscribers, and disposes it once they have drawn.
         /// </summary>
         private void PaintCall(IntPtr hCD)
         {
-            OnVideoPaint(new VideoPaintEventArgs(Graphics.FromHdc(hCD)));
+            using (Graphics graphics = Graphics.FromHdc(hCD))
+                OnVideoPaint(new VideoPaintEventArgs(graphics));
         }
 
         /// <summary>
@@ -877,8 +878,8 @@ namespace Video
 
         public bool StartAnalyze()
         {
-            // Sets the flag before starting the cruise script, so the flag stays set even when
-            // Start returns false. StartCruise follows the same order.
+            // Sets the flag before starting the cruise script and clears it again when Start
+            // returns false. StartCruise follows the same order.
             bool state = cruise.IsAnalyzing;
             if (!state)
             {
@@ -889,7 +890,10 @@ namespace Video
                 if (cruise.Start())
                     return true; 
                 else 
+                {
+                    cruise.IsAnalyzing = false;
                     return false;
+                }
             }
             else
                 return true;
@@ -923,7 +927,10 @@ namespace Video
                 if (cruise.Start())
                     return true;
                 else
+                {
+                    cruise.IsCruising = false;
                     return false;
+                }
             }
             else
                 return true;
