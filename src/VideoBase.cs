@@ -94,7 +94,7 @@ namespace Video
             InitializeComponent();
         }
 
-            public static Dictionary<string, List<string>> GetAreaDeviceList()
+        public static Dictionary<string, List<string>> GetAreaDeviceList()
         {
             return FileConfigReader.SingleConfig.GetAreaDeviceList();
         }
@@ -150,7 +150,6 @@ namespace Video
         /// </summary>
         private void GetAngle(byte[] data)
         {
-            int len = data.Length;
             //消息读取与存放
             foreach (byte value in data)
             {
@@ -180,7 +179,7 @@ namespace Video
                             // Raw values below 18000 count as downward and are negated; values from
                             // 18000 up wrap from 36000 and count as upward. For example, 1500 gives
                             // -15 and 34000 gives 20. GoVertical encodes angles the inverse way.
-                            vertical = angle < 18000 ? Convert.ToInt16(-(angle) / 100) : Convert.ToInt16((36000 - angle) / 100);
+                            vertical = angle < 18000 ? Convert.ToInt16(-angle / 100) : Convert.ToInt16((36000 - angle) / 100);
                             if (receiveVertical != null)
                                 receiveVertical(this, new VerticalEventArgs(vertical));
                             break;
@@ -239,9 +238,9 @@ namespace Video
         /// Wraps the device context supplied by the player in a Graphics object for VideoPaint
         /// subscribers, and disposes it once they have drawn.
         /// </summary>
-        private void PaintCall(IntPtr hCD)
+        private void PaintCall(IntPtr hDC)
         {
-            using (Graphics graphics = Graphics.FromHdc(hCD))
+            using (Graphics graphics = Graphics.FromHdc(hDC))
                 OnVideoPaint(new VideoPaintEventArgs(graphics));
         }
 
@@ -527,8 +526,8 @@ namespace Video
             video.LoginEncoder(ip, port, user, password);
             if (video.IsLogined)
             {
-                bool temp;
-                if (bool.TryParse(configInfo["videotransfer"], out temp) && temp)
+                bool transfer;
+                if (bool.TryParse(configInfo["videotransfer"], out transfer) && transfer)
                 {
                     video.Transfer485Callback = GetAngle;
                     video.OpenTransfer485();
@@ -790,7 +789,7 @@ namespace Video
             // Converts the user angle into device coordinates by adding the revise offset, the
             // inverse of the Horizon getter. For example, with revise 10, an angle of 355 gives 5.
             // A user angle below -360 is still negative here and is caught by the range check.
-            angle = (short)((angle + revise + 360) % 360);
+            angle = (angle + revise + 360) % 360;
 
             CheckLogined(true, "GoHorizon");
             CheckOpened(true, "GoHorizon");
@@ -821,7 +820,7 @@ namespace Video
             CheckOpened(true, "GoVertical");
             CheckTransfer485(true, "GoVertical");
 
-            int temp = angle;
+            int userAngle = angle;
 
             if (angle < -75 || angle > 40)
                 throw new ArgumentOutOfRangeException("Angle is out of Range. It must be between -75 and 40.|GoVertical");
@@ -843,7 +842,7 @@ namespace Video
             bool ret = video.SendTransfer485(msg);
 
             if (ret)
-                vertical = Convert.ToInt16(temp);
+                vertical = Convert.ToInt16(userAngle);
 
             return ret;
         }
@@ -880,8 +879,7 @@ namespace Video
         {
             // Sets the flag before starting the cruise script and clears it again when Start
             // returns false. StartCruise follows the same order.
-            bool state = cruise.IsAnalyzing;
-            if (!state)
+            if (!cruise.IsAnalyzing)
             {
                 CheckLogined(true, "StartAnalyze");
                 CheckOpened(true, "StartAnalyze");
@@ -917,8 +915,7 @@ namespace Video
 
         public bool StartCruise()
         {
-            bool state = cruise.IsCruising;
-            if (!state)
+            if (!cruise.IsCruising)
             {
                 CheckLogined(true, "StartCruise");
                 CheckOpened(true, "StartCruise");
