@@ -44,7 +44,7 @@ namespace Tests
         }
     }
 
-    public class JobTests
+    public class VideoBaseTests
     {
         [Fact]
         public void ListsAreasAndDevices()
